@@ -655,8 +655,8 @@ namespace IxleLin
                     var prof = _config.GetActiveProfile();
                     if (prof != null && _config.Profiles.Count > 1)
                     {
+                        _config.SwitchProfile(_config.Profiles[_config.Profiles[0] == prof ? 1 : 0].Name);
                         _config.Profiles.Remove(prof);
-                        _config.SwitchProfile(_config.Profiles[0].Name);
                         _activeFolder = null;
                         _selectedIndex = 0;
                         RenderAll();

@@ -30,7 +30,7 @@ namespace IxleLin
             "call of duty", "warzone", "halo", "forza", "helldivers", "overwatch", "destiny", "pubg", "palworld",
             "lethal company", "baldur", "hades", "witcher", "red dead", "fivem", "roblox", "league of legends", "dota",
             "dayz", "escape from tarkov", "tarkov", "beamng", "assetto", "f1 ", "need for speed", "terraria", "stardew",
-            "subnautica", "fallout", "skyrim", "ark", "phASMophobia", "among us", "fall guys", "sea of thieves",
+            "subnautica", "fallout", "skyrim", "ark", "phasmophobia", "among us", "fall guys", "sea of thieves",
             "starfield", "black ops", "modern warfare", "marvel rivals", "deadlock", "the finals"
         };
 
