@@ -22,10 +22,10 @@ namespace IxleLin
         private static readonly Brush TextPrimary = new SolidColorBrush(Color.FromRgb(241, 245, 249));
         private static readonly Brush TextMuted   = new SolidColorBrush(Color.FromRgb(148, 163, 184));
 
-        private const double WheelCanvasSize = 390.0;
-        private const double WheelCenter = 195.0;
+        internal const double WheelCanvasSize = 390.0;
+        internal const double WheelCenter = 195.0;
         private const double InnerR = 50.0;
-        private const double BaseOuterR = 144.0;
+        internal const double BaseOuterR = 144.0;
 
         // Pagination
         private const int StudioMaxDirect = 8;
@@ -960,7 +960,11 @@ namespace IxleLin
         // ==================== PAGE LOGIC ====================
         private int GetStudioTotalPages()
         {
-            int total = CurrentList().Count;
+            return CountPages(CurrentList().Count);
+        }
+
+        internal static int CountPages(int total)
+        {
             if (total <= StudioMaxDirect) return 1;
             return (int)Math.Ceiling(total / (double)StudioItemsPerPage);
         }
@@ -993,18 +997,7 @@ namespace IxleLin
             _pageControls.Visibility = totalPages > 1 ? Visibility.Visible : Visibility.Collapsed;
             if (totalPages > 1) _pageLabel.Text = $"Page {_currentPage + 1} / {totalPages}";
 
-            var displaySlots = new List<KeyValuePair<int, WheelItem>>();
-            if (totalPages <= 1)
-            {
-                for (int i = 0; i < totalCount; i++) displaySlots.Add(new KeyValuePair<int, WheelItem>(i, list[i]));
-            }
-            else
-            {
-                int start = _currentPage * StudioItemsPerPage;
-                int count = Math.Min(StudioItemsPerPage, totalCount - start);
-                for (int i = 0; i < count; i++) displaySlots.Add(new KeyValuePair<int, WheelItem>(start + i, list[start + i]));
-                displaySlots.Add(new KeyValuePair<int, WheelItem>(-1, new WheelItem { Label = (_currentPage + 1 < totalPages) ? "Next ▸" : "Page 1 ↺", Subtitle = $"{_currentPage + 1}/{totalPages}", Target = "__NEXT_PAGE__" }));
-            }
+            var displaySlots = BuildDisplaySlots(list, _currentPage);
 
             int count2 = displaySlots.Count;
             double outerR = BaseOuterR;
@@ -1018,28 +1011,9 @@ namespace IxleLin
             _hubTitle.Text = _activeFolder != null ? "← BACK" : t;
             _hubSub.Text = totalPages > 1 ? $"Page {_currentPage + 1}/{totalPages}" : (_activeFolder != null ? (_activeFolder.Label ?? "Folder") : sub);
 
-            var selectionOuter = new Ellipse { Width = (outerR + 5) * 2, Height = (outerR + 5) * 2, Stroke = new SolidColorBrush(_theme.OuterRingColor), StrokeThickness = _theme.DashedOuterRing ? 1.3 : 1.0, IsHitTestVisible = false };
-            if (_theme.DashedOuterRing) selectionOuter.StrokeDashArray = new DoubleCollection { 6, 4 };
-            Canvas.SetLeft(selectionOuter, WheelCenter - (outerR + 5));
-            Canvas.SetTop(selectionOuter, WheelCenter - (outerR + 5));
-            _wheelCanvas.Children.Add(selectionOuter);
-
-            if (_theme.ShowTachTicks)
-            {
-                for (int d = 0; d < 360; d += 6)
-                {
-                    bool major = d % 30 == 0;
-                    bool rpm = d >= 35 && d <= 95;
-                    var p1 = Polar(WheelCenter, WheelCenter, outerR + 5, d);
-                    var p2 = Polar(WheelCenter, WheelCenter, outerR + (major ? 12 : 9), d);
-                    _wheelCanvas.Children.Add(new Line { X1 = p1.X, Y1 = p1.Y, X2 = p2.X, Y2 = p2.Y, Stroke = new SolidColorBrush(rpm ? _theme.AccentColor : (major ? Color.FromRgb(248, 250, 252) : Color.FromArgb(100, 255, 255, 255))), StrokeThickness = major ? 1.8 : 1.0, IsHitTestVisible = false });
-                }
-            }
+            DrawWheelRing(_wheelCanvas, _theme, outerR);
 
             if (count2 == 0) return;
-
-            double sweep = 360.0 / count2;
-            double gap = count2 == 1 ? 0.2 : 2.6;
 
             for (int i = 0; i < count2; i++)
             {
@@ -1048,42 +1022,8 @@ namespace IxleLin
                 bool isNextBtn = (realIdx == -1);
                 bool isSelected = !_editingOrb && !isNextBtn && (realIdx == _selectedIndex);
 
-                double a1 = i * sweep + gap / 2, a2 = (i + 1) * sweep - gap / 2, mid = (a1 + a2) / 2.0;
-                var slice = new Canvas { Width = WheelCanvasSize, Height = WheelCanvasSize, RenderTransformOrigin = new Point(0.5, 0.5) };
-                if (isSelected) slice.RenderTransform = new ScaleTransform(1.036, 1.036);
-
-                var shape = DonutSlice(WheelCenter, WheelCenter, InnerR, outerR, a1, a2);
-                var path = new System.Windows.Shapes.Path { Data = shape, Fill = ThemeManager.CreateWedgeBrush(_theme, isSelected), Stroke = new SolidColorBrush(isSelected ? _theme.WedgeHoverStroke : _theme.WedgeStroke), StrokeThickness = isSelected ? 1.9 : (_theme.IsLiquidGlass ? 1.4 : 1.2), Cursor = Cursors.Hand };
-
-                double rContent = InnerR + (outerR - InnerR) * 0.56;
-                double chord = 2 * (rContent - 13) * Math.Sin((sweep * Math.PI / 180.0) / 2.0);
-                double wrapW = Math.Max(44.0, Math.Min(78.0, count2 <= 2 ? 96.0 : chord - 12));
-
-                Point center = Polar(WheelCenter, WheelCenter, rContent, mid);
-                var contentStack = new StackPanel { Width = wrapW, MaxWidth = wrapW, HorizontalAlignment = HorizontalAlignment.Center, IsHitTestVisible = false };
-
-                UIElement visualIcon = isNextBtn ? null : BuildSliceVisualIcon(item, count2 >= 7);
-                if (visualIcon != null) contentStack.Children.Add(visualIcon);
-
-                contentStack.Children.Add(new TextBlock
-                {
-                    Text = string.IsNullOrWhiteSpace(item.Label) ? "Untitled" : item.Label,
-                    Foreground = new SolidColorBrush(isSelected ? _theme.HoverTitleColor : _theme.TitleColor),
-                    FontSize = count2 >= 7 ? 9.5 : 11,
-                    FontWeight = FontWeights.Bold,
-                    TextAlignment = TextAlignment.Center,
-                    TextTrimming = TextTrimming.CharacterEllipsis,
-                    MaxWidth = wrapW,
-                    Margin = new Thickness(0, (visualIcon != null ? 2 : 0), 0, 0)
-                });
-                if (item.IsFolder || visualIcon == null) contentStack.Children.Add(new TextBlock { Text = item.IsFolder ? ("▸ " + (item.Children != null ? item.Children.Count : 0)) : (item.Subtitle ?? "App"), Foreground = new SolidColorBrush(isSelected ? _theme.HoverSubColor : _theme.SubColor), FontSize = 9, TextAlignment = TextAlignment.Center, TextTrimming = TextTrimming.CharacterEllipsis, MaxWidth = wrapW });
-
-                contentStack.Measure(new Size(wrapW, double.PositiveInfinity));
-                Canvas.SetLeft(contentStack, center.X - wrapW / 2.0);
-                Canvas.SetTop(contentStack, center.Y - contentStack.DesiredSize.Height / 2.0);
-
-                var clipped = new Canvas { Width = WheelCanvasSize, Height = WheelCanvasSize, Clip = shape, IsHitTestVisible = false };
-                clipped.Children.Add(contentStack);
+                System.Windows.Shapes.Path path;
+                var slice = BuildSlice(_theme, item, i, count2, outerR, isSelected, isNextBtn, out path);
 
                 path.MouseLeftButtonDown += (s, e) => {
                     if (isNextBtn) { StepStudioPage(1); e.Handled = true; return; }
@@ -1094,10 +1034,95 @@ namespace IxleLin
                     e.Handled = true;
                 };
 
-                slice.Children.Add(path);
-                slice.Children.Add(clipped);
                 _wheelCanvas.Children.Add(slice);
             }
+        }
+
+        internal static List<KeyValuePair<int, WheelItem>> BuildDisplaySlots(List<WheelItem> list, int page)
+        {
+            int totalCount = list.Count;
+            int totalPages = CountPages(totalCount);
+            var displaySlots = new List<KeyValuePair<int, WheelItem>>();
+            if (totalPages <= 1)
+            {
+                for (int i = 0; i < totalCount; i++) displaySlots.Add(new KeyValuePair<int, WheelItem>(i, list[i]));
+            }
+            else
+            {
+                int start = page * StudioItemsPerPage;
+                int count = Math.Min(StudioItemsPerPage, totalCount - start);
+                for (int i = 0; i < count; i++) displaySlots.Add(new KeyValuePair<int, WheelItem>(start + i, list[start + i]));
+                displaySlots.Add(new KeyValuePair<int, WheelItem>(-1, new WheelItem { Label = (page + 1 < totalPages) ? "Next ▸" : "Page 1 ↺", Subtitle = $"{page + 1}/{totalPages}", Target = "__NEXT_PAGE__" }));
+            }
+            return displaySlots;
+        }
+
+        internal static void DrawWheelRing(Canvas canvas, WheelTheme theme, double outerR)
+        {
+            var selectionOuter = new Ellipse { Width = (outerR + 5) * 2, Height = (outerR + 5) * 2, Stroke = new SolidColorBrush(theme.OuterRingColor), StrokeThickness = theme.DashedOuterRing ? 1.3 : 1.0, IsHitTestVisible = false };
+            if (theme.DashedOuterRing) selectionOuter.StrokeDashArray = new DoubleCollection { 6, 4 };
+            Canvas.SetLeft(selectionOuter, WheelCenter - (outerR + 5));
+            Canvas.SetTop(selectionOuter, WheelCenter - (outerR + 5));
+            canvas.Children.Add(selectionOuter);
+
+            if (theme.ShowTachTicks)
+            {
+                for (int d = 0; d < 360; d += 6)
+                {
+                    bool major = d % 30 == 0;
+                    bool rpm = d >= 35 && d <= 95;
+                    var p1 = Polar(WheelCenter, WheelCenter, outerR + 5, d);
+                    var p2 = Polar(WheelCenter, WheelCenter, outerR + (major ? 12 : 9), d);
+                    canvas.Children.Add(new Line { X1 = p1.X, Y1 = p1.Y, X2 = p2.X, Y2 = p2.Y, Stroke = new SolidColorBrush(rpm ? theme.AccentColor : (major ? Color.FromRgb(248, 250, 252) : Color.FromArgb(100, 255, 255, 255))), StrokeThickness = major ? 1.8 : 1.0, IsHitTestVisible = false });
+                }
+            }
+        }
+
+        internal static Canvas BuildSlice(WheelTheme theme, WheelItem item, int i, int count2, double outerR, bool isSelected, bool isNextBtn, out System.Windows.Shapes.Path path)
+        {
+            double sweep = 360.0 / count2;
+            double gap = count2 == 1 ? 0.2 : 2.6;
+
+            double a1 = i * sweep + gap / 2, a2 = (i + 1) * sweep - gap / 2, mid = (a1 + a2) / 2.0;
+            var slice = new Canvas { Width = WheelCanvasSize, Height = WheelCanvasSize, RenderTransformOrigin = new Point(0.5, 0.5) };
+            if (isSelected) slice.RenderTransform = new ScaleTransform(1.036, 1.036);
+
+            var shape = DonutSlice(WheelCenter, WheelCenter, InnerR, outerR, a1, a2);
+            path = new System.Windows.Shapes.Path { Data = shape, Fill = ThemeManager.CreateWedgeBrush(theme, isSelected), Stroke = new SolidColorBrush(isSelected ? theme.WedgeHoverStroke : theme.WedgeStroke), StrokeThickness = isSelected ? 1.9 : (theme.IsLiquidGlass ? 1.4 : 1.2), Cursor = Cursors.Hand };
+
+            double rContent = InnerR + (outerR - InnerR) * 0.56;
+            double chord = 2 * (rContent - 13) * Math.Sin((sweep * Math.PI / 180.0) / 2.0);
+            double wrapW = Math.Max(44.0, Math.Min(78.0, count2 <= 2 ? 96.0 : chord - 12));
+
+            Point center = Polar(WheelCenter, WheelCenter, rContent, mid);
+            var contentStack = new StackPanel { Width = wrapW, MaxWidth = wrapW, HorizontalAlignment = HorizontalAlignment.Center, IsHitTestVisible = false };
+
+            UIElement visualIcon = isNextBtn ? null : BuildSliceVisualIcon(item, count2 >= 7);
+            if (visualIcon != null) contentStack.Children.Add(visualIcon);
+
+            contentStack.Children.Add(new TextBlock
+            {
+                Text = string.IsNullOrWhiteSpace(item.Label) ? "Untitled" : item.Label,
+                Foreground = new SolidColorBrush(isSelected ? theme.HoverTitleColor : theme.TitleColor),
+                FontSize = count2 >= 7 ? 9.5 : 11,
+                FontWeight = FontWeights.Bold,
+                TextAlignment = TextAlignment.Center,
+                TextTrimming = TextTrimming.CharacterEllipsis,
+                MaxWidth = wrapW,
+                Margin = new Thickness(0, (visualIcon != null ? 2 : 0), 0, 0)
+            });
+            if (item.IsFolder || visualIcon == null) contentStack.Children.Add(new TextBlock { Text = item.IsFolder ? ("▸ " + (item.Children != null ? item.Children.Count : 0)) : (item.Subtitle ?? "App"), Foreground = new SolidColorBrush(isSelected ? theme.HoverSubColor : theme.SubColor), FontSize = 9, TextAlignment = TextAlignment.Center, TextTrimming = TextTrimming.CharacterEllipsis, MaxWidth = wrapW });
+
+            contentStack.Measure(new Size(wrapW, double.PositiveInfinity));
+            Canvas.SetLeft(contentStack, center.X - wrapW / 2.0);
+            Canvas.SetTop(contentStack, center.Y - contentStack.DesiredSize.Height / 2.0);
+
+            var clipped = new Canvas { Width = WheelCanvasSize, Height = WheelCanvasSize, Clip = shape, IsHitTestVisible = false };
+            clipped.Children.Add(contentStack);
+
+            slice.Children.Add(path);
+            slice.Children.Add(clipped);
+            return slice;
         }
 
         private void RenderInspector()
@@ -1448,7 +1473,7 @@ namespace IxleLin
         }
 
         // ==================== ICONS ====================
-        private static UIElement BuildSliceVisualIcon(WheelItem item, bool compact)
+        internal static UIElement BuildSliceVisualIcon(WheelItem item, bool compact)
         {
             if (!string.IsNullOrWhiteSpace(item.CustomIconPath))
             {
@@ -1595,13 +1620,13 @@ namespace IxleLin
             return (Style)XamlReader.Parse(x);
         }
 
-        private static Point Polar(double cx, double cy, double r, double deg)
+        internal static Point Polar(double cx, double cy, double r, double deg)
         {
             double rad = (deg - 90) * Math.PI / 180.0;
             return new Point(cx + r * Math.Cos(rad), cy + r * Math.Sin(rad));
         }
 
-        private static System.Windows.Media.Geometry DonutSlice(double cx, double cy, double rIn, double rOut, double a1, double a2)
+        internal static System.Windows.Media.Geometry DonutSlice(double cx, double cy, double rIn, double rOut, double a1, double a2)
         {
             if (a2 - a1 >= 359.5) a2 = a1 + 359.5;
             Point p1 = Polar(cx, cy, rOut, a2), p2 = Polar(cx, cy, rOut, a1), p3 = Polar(cx, cy, rIn, a1), p4 = Polar(cx, cy, rIn, a2);

@@ -59,15 +59,7 @@ namespace IxleLin
 
             HashSet<string> seen = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
-            var dirs = new List<string>();
-            string pub = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
-            string pubAll = Environment.GetFolderPath(Environment.SpecialFolder.CommonDesktopDirectory);
-            if (!string.IsNullOrWhiteSpace(pub) && Directory.Exists(pub)) dirs.Add(pub);
-            if (!string.IsNullOrWhiteSpace(pubAll) && Directory.Exists(pubAll) &&
-                !pubAll.Equals(pub, StringComparison.OrdinalIgnoreCase))
-            {
-                dirs.Add(pubAll);
-            }
+            var dirs = GetDesktopFolders();
 
             foreach (var dir in dirs)
             {
@@ -184,6 +176,21 @@ namespace IxleLin
 
             config.SyncActiveProfileFromRoot();
             return config;
+        }
+
+        /// <summary>The user's Desktop and the Public desktop, where they exist.</summary>
+        internal static List<string> GetDesktopFolders()
+        {
+            var dirs = new List<string>();
+            string pub = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
+            string pubAll = Environment.GetFolderPath(Environment.SpecialFolder.CommonDesktopDirectory);
+            if (!string.IsNullOrWhiteSpace(pub) && Directory.Exists(pub)) dirs.Add(pub);
+            if (!string.IsNullOrWhiteSpace(pubAll) && Directory.Exists(pubAll) &&
+                !pubAll.Equals(pub, StringComparison.OrdinalIgnoreCase))
+            {
+                dirs.Add(pubAll);
+            }
+            return dirs;
         }
 
         /// <summary>Most recent top-level files in a Portal folder → wheel items (files + open folder).</summary>
