@@ -990,7 +990,6 @@ namespace IxleLin
         {
             _wheelCanvas.Children.Clear();
             var list = CurrentList();
-            int totalCount = list.Count;
             int totalPages = GetStudioTotalPages();
             SyncPageToSelection();
 

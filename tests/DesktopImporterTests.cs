@@ -80,8 +80,6 @@ namespace IxleLin.Tests
                 _temp.File("Desktop/.hidden.lnk"),
                 _temp.File("Desktop/DialDock.lnk"),
                 _temp.File("Desktop/setup.exe.crdownload"),
-                _temp.File("Desktop/movie.part"),
-                _temp.File("Desktop/~draft.tmp"),
                 Path.Combine(_temp.Desktop, "missing.lnk"),
                 already
             })

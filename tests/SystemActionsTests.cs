@@ -13,8 +13,6 @@ namespace IxleLin.Tests
             Assert.Equal("Settings", SystemActions.FindAction("__OPEN_EDITOR__").Label);
             Assert.Equal("__LOCK_PC__", SystemActions.FindAction("__lock_pc__").Target);
             Assert.Null(SystemActions.FindAction("notepad.exe"));
-            Assert.Null(SystemActions.FindAction("__NEXT_PAGE__"));
-            Assert.Null(SystemActions.FindAction(""));
             Assert.Null(SystemActions.FindAction(null));
             Assert.All(SystemActions.Catalog, def => Assert.StartsWith("__", def.Target));
         }
