@@ -44,7 +44,11 @@ namespace IxleLin
                     }
                 }
             }
-            catch { }
+            catch
+            {
+                // Keep the unreadable file: the default below is saved over it.
+                try { File.Copy(ConfigPath, ConfigPath + ".bak", true); } catch { }
+            }
 
             HubConfig def = CreateDefault();
             def.EnsureProfilesSynced();

@@ -15,6 +15,7 @@ namespace IxleLin.Tests
         public void Dispose()
         {
             File.Delete(_localConfig);
+            File.Delete(_localConfig + ".bak");
             _temp.Dispose();
         }
 
@@ -70,6 +71,7 @@ namespace IxleLin.Tests
             Assert.Equal("__OPEN_EDITOR__", def.Items.Last().Target);
             HubConfig saved = ConfigManager.LoadFromFile(_localConfig);
             Assert.Equal(def.Items.Select(i => i.Label), saved.Items.Select(i => i.Label));
+            Assert.Equal("{ \"Items\": [ broken", File.ReadAllText(_localConfig + ".bak"));
         }
 
         [Fact]
