@@ -97,8 +97,14 @@ namespace IxleLin
                     System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
 
                     string currentExe = Process.GetCurrentProcess().MainModule.FileName;
-                    string tempExe = Path.Combine(Path.GetTempPath(), "DialDock_update.exe");
-                    string scriptPath = Path.Combine(Path.GetTempPath(), "DialDock_apply_update.cmd");
+                    // A fresh folder for each update, so no other process knows the files' names in advance.
+                    string tempDir = Path.Combine(Path.GetTempPath(), "DialDock_update_" + Guid.NewGuid().ToString("N"));
+                    Directory.CreateDirectory(tempDir);
+                    string tempExe = Path.Combine(tempDir, "DialDock_update.exe");
+                    string scriptPath = Path.Combine(tempDir, "DialDock_apply_update.cmd");
+
+                    // The script copies over this exe once it has exited: fail here, with the reason, when its folder is not writable.
+                    using (File.Create(Path.Combine(Path.GetDirectoryName(currentExe), Path.GetRandomFileName()), 1, FileOptions.DeleteOnClose)) { }
 
                     using (var wc = new WebClient())
                     {
@@ -109,17 +115,19 @@ namespace IxleLin
                     string script = string.Join("\r\n", new string[]
                     {
                         "@echo off",
-                        "timeout /t 2 /nobreak >nul",
-                        string.Format("copy /y \"{0}\" \"{1}\" >nul", tempExe, currentExe),
-                        string.Format("del /f /q \"{0}\" >nul 2>&1", tempExe),
-                        string.Format("start \"\" \"{0}\"", currentExe),
+                        ":wait",
+                        string.Format("tasklist /fi \"PID eq {0}\" | find \"{0}\" >nul && (timeout /t 1 /nobreak >nul & goto wait)", Process.GetCurrentProcess().Id),
+                        "copy /y \"%~1\" \"%~2\" >nul && del /f /q \"%~1\" >nul 2>&1",
+                        "start \"\" \"%~2\"",
                         "del /f /q \"%~f0\" >nul 2>&1"
                     });
+                    // The paths are passed as arguments (%1, %2), so the script stays ASCII whatever the user's name.
                     File.WriteAllText(scriptPath, script, Encoding.ASCII);
 
                     var psi = new ProcessStartInfo
                     {
                         FileName = scriptPath,
+                        Arguments = string.Format("\"{0}\" \"{1}\"", tempExe, currentExe),
                         WindowStyle = ProcessWindowStyle.Hidden,
                         CreateNoWindow = true,
                         UseShellExecute = false
