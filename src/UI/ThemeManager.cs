@@ -213,9 +213,11 @@ namespace IxleLin
         {
             try
             {
-                int width = (int)SystemParameters.PrimaryScreenWidth;
-                int height = (int)SystemParameters.PrimaryScreenHeight;
+                // The capture is in pixels; SystemParameters and the window rect are in DPI-scaled units.
+                int width = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width;
+                int height = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height;
                 if (width <= 0 || height <= 0) return "#DC2626";
+                double scale = width / SystemParameters.PrimaryScreenWidth;
 
                 using (System.Drawing.Bitmap screenshot = new System.Drawing.Bitmap(width, height))
                 using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(screenshot))
@@ -233,7 +235,7 @@ namespace IxleLin
                     {
                         for (int x = 30; x < width - 30; x += stepX)
                         {
-                            if (excludeWindowRect.HasValue && excludeWindowRect.Value.Contains(x, y)) continue;
+                            if (excludeWindowRect.HasValue && excludeWindowRect.Value.Contains(x / scale, y / scale)) continue;
                             System.Drawing.Color px = screenshot.GetPixel(x, y);
                             float saturation = px.GetSaturation();
                             float brightness = px.GetBrightness();
