@@ -332,12 +332,12 @@ namespace IxleLin
             foreach (var k in LauncherKeywords)
             {
                 if (k == "ea") continue;
-                if (hay.Contains(k)) return "Launchers";
+                if (HasKeyword(hay, k)) return "Launchers";
             }
 
             foreach (var k in SystemKeywords)
             {
-                if (hay.Contains(k)) return "System";
+                if (HasKeyword(hay, k)) return "System";
             }
 
             if (ext == ".url")
@@ -355,16 +355,24 @@ namespace IxleLin
 
             foreach (var k in GameKeywords)
             {
-                if (hay.Contains(k)) return "Games";
+                if (HasKeyword(hay, k)) return "Games";
             }
 
             foreach (var k in AppKeywords)
             {
-                if (hay.Contains(k)) return "Apps";
+                if (HasKeyword(hay, k)) return "Apps";
             }
 
             if (ext == ".url") return "Games";
             return "Apps";
+        }
+
+        // A keyword counts where a word starts, so "itch" is not found in "Twitch".
+        private static bool HasKeyword(string hay, string keyword)
+        {
+            for (int i = hay.IndexOf(keyword, StringComparison.Ordinal); i >= 0; i = hay.IndexOf(keyword, i + 1, StringComparison.Ordinal))
+                if (i == 0 || !char.IsLetterOrDigit(hay[i - 1])) return true;
+            return false;
         }
 
         private static string CleanLabel(string name)
