@@ -182,13 +182,13 @@ namespace IxleLin
         internal static List<string> GetDesktopFolders()
         {
             var dirs = new List<string>();
-            string pub = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
-            string pubAll = Environment.GetFolderPath(Environment.SpecialFolder.CommonDesktopDirectory);
-            if (!string.IsNullOrWhiteSpace(pub) && Directory.Exists(pub)) dirs.Add(pub);
-            if (!string.IsNullOrWhiteSpace(pubAll) && Directory.Exists(pubAll) &&
-                !pubAll.Equals(pub, StringComparison.OrdinalIgnoreCase))
+            string userDesktop = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
+            string publicDesktop = Environment.GetFolderPath(Environment.SpecialFolder.CommonDesktopDirectory);
+            if (!string.IsNullOrWhiteSpace(userDesktop) && Directory.Exists(userDesktop)) dirs.Add(userDesktop);
+            if (!string.IsNullOrWhiteSpace(publicDesktop) && Directory.Exists(publicDesktop) &&
+                !publicDesktop.Equals(userDesktop, StringComparison.OrdinalIgnoreCase))
             {
-                dirs.Add(pubAll);
+                dirs.Add(publicDesktop);
             }
             return dirs;
         }
