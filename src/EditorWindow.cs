@@ -776,8 +776,8 @@ namespace IxleLin
         {
             var menu = ThemeManager.CreateDarkContextMenu();
 
-            bool areHidden = DesktopHelper.AreDesktopIconsVisible();
-            var toggleIcons = new MenuItem { Header = areHidden ? "Hide Desktop Icons" : "Show Desktop Icons" };
+            bool areVisible = DesktopHelper.AreDesktopIconsVisible();
+            var toggleIcons = new MenuItem { Header = areVisible ? "Hide Desktop Icons" : "Show Desktop Icons" };
             toggleIcons.Click += (s, e) => DesktopHelper.ToggleDesktopIcons();
             menu.Items.Add(toggleIcons);
 
@@ -998,7 +998,7 @@ namespace IxleLin
 
             var displaySlots = BuildDisplaySlots(list, _currentPage);
 
-            int count2 = displaySlots.Count;
+            int slotCount = displaySlots.Count;
             double outerR = BaseOuterR;
 
             _hubCircle.Fill = ThemeManager.CreateHubBrush(_theme);
@@ -1012,9 +1012,9 @@ namespace IxleLin
 
             DrawWheelRing(_wheelCanvas, _theme, outerR);
 
-            if (count2 == 0) return;
+            if (slotCount == 0) return;
 
-            for (int i = 0; i < count2; i++)
+            for (int i = 0; i < slotCount; i++)
             {
                 int realIdx = displaySlots[i].Key;
                 WheelItem item = displaySlots[i].Value;
@@ -1022,7 +1022,7 @@ namespace IxleLin
                 bool isSelected = !_editingOrb && !isNextBtn && (realIdx == _selectedIndex);
 
                 System.Windows.Shapes.Path path;
-                var slice = BuildSlice(_theme, item, i, count2, outerR, isSelected, isNextBtn, out path);
+                var slice = BuildSlice(_theme, item, i, slotCount, outerR, isSelected, isNextBtn, out path);
 
                 path.MouseLeftButtonDown += (s, e) => {
                     if (isNextBtn) { StepStudioPage(1); e.Handled = true; return; }
@@ -1058,11 +1058,11 @@ namespace IxleLin
 
         internal static void DrawWheelRing(Canvas canvas, WheelTheme theme, double outerR)
         {
-            var selectionOuter = new Ellipse { Width = (outerR + 5) * 2, Height = (outerR + 5) * 2, Stroke = new SolidColorBrush(theme.OuterRingColor), StrokeThickness = theme.DashedOuterRing ? 1.3 : 1.0, IsHitTestVisible = false };
-            if (theme.DashedOuterRing) selectionOuter.StrokeDashArray = new DoubleCollection { 6, 4 };
-            Canvas.SetLeft(selectionOuter, WheelCenter - (outerR + 5));
-            Canvas.SetTop(selectionOuter, WheelCenter - (outerR + 5));
-            canvas.Children.Add(selectionOuter);
+            var outerRing = new Ellipse { Width = (outerR + 5) * 2, Height = (outerR + 5) * 2, Stroke = new SolidColorBrush(theme.OuterRingColor), StrokeThickness = theme.DashedOuterRing ? 1.3 : 1.0, IsHitTestVisible = false };
+            if (theme.DashedOuterRing) outerRing.StrokeDashArray = new DoubleCollection { 6, 4 };
+            Canvas.SetLeft(outerRing, WheelCenter - (outerR + 5));
+            Canvas.SetTop(outerRing, WheelCenter - (outerR + 5));
+            canvas.Children.Add(outerRing);
 
             if (theme.ShowTachTicks)
             {
@@ -1077,10 +1077,10 @@ namespace IxleLin
             }
         }
 
-        internal static Canvas BuildSlice(WheelTheme theme, WheelItem item, int i, int count2, double outerR, bool isSelected, bool isNextBtn, out System.Windows.Shapes.Path path)
+        internal static Canvas BuildSlice(WheelTheme theme, WheelItem item, int i, int slotCount, double outerR, bool isSelected, bool isNextBtn, out System.Windows.Shapes.Path path)
         {
-            double sweep = 360.0 / count2;
-            double gap = count2 == 1 ? 0.2 : 2.6;
+            double sweep = 360.0 / slotCount;
+            double gap = slotCount == 1 ? 0.2 : 2.6;
 
             double a1 = i * sweep + gap / 2, a2 = (i + 1) * sweep - gap / 2, mid = (a1 + a2) / 2.0;
             var slice = new Canvas { Width = WheelCanvasSize, Height = WheelCanvasSize, RenderTransformOrigin = new Point(0.5, 0.5) };
@@ -1091,19 +1091,19 @@ namespace IxleLin
 
             double rContent = InnerR + (outerR - InnerR) * 0.56;
             double chord = 2 * (rContent - 13) * Math.Sin((sweep * Math.PI / 180.0) / 2.0);
-            double wrapW = Math.Max(44.0, Math.Min(78.0, count2 <= 2 ? 96.0 : chord - 12));
+            double wrapW = Math.Max(44.0, Math.Min(78.0, slotCount <= 2 ? 96.0 : chord - 12));
 
             Point center = Polar(WheelCenter, WheelCenter, rContent, mid);
             var contentStack = new StackPanel { Width = wrapW, MaxWidth = wrapW, HorizontalAlignment = HorizontalAlignment.Center, IsHitTestVisible = false };
 
-            UIElement visualIcon = isNextBtn ? null : BuildSliceVisualIcon(item, count2 >= 7);
+            UIElement visualIcon = isNextBtn ? null : BuildSliceVisualIcon(item, slotCount >= 7);
             if (visualIcon != null) contentStack.Children.Add(visualIcon);
 
             contentStack.Children.Add(new TextBlock
             {
                 Text = string.IsNullOrWhiteSpace(item.Label) ? "Untitled" : item.Label,
                 Foreground = new SolidColorBrush(isSelected ? theme.HoverTitleColor : theme.TitleColor),
-                FontSize = count2 >= 7 ? 9.5 : 11,
+                FontSize = slotCount >= 7 ? 9.5 : 11,
                 FontWeight = FontWeights.Bold,
                 TextAlignment = TextAlignment.Center,
                 TextTrimming = TextTrimming.CharacterEllipsis,
@@ -1553,7 +1553,7 @@ namespace IxleLin
 
         private static Style BuildButtonStyle(string bg, string hoverBg, string fg, string border, int radius)
         {
-            string x = string.Format(@"
+            string xaml = string.Format(@"
                 <Style xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation'
                        xmlns:x='http://schemas.microsoft.com/winfx/2006/xaml' TargetType='Button'>
                     <Setter Property='Background' Value='{0}'/>
@@ -1583,12 +1583,12 @@ namespace IxleLin
                         </Setter.Value>
                     </Setter>
                 </Style>", bg, hoverBg, fg, border, radius);
-            return (Style)XamlReader.Parse(x);
+            return (Style)XamlReader.Parse(xaml);
         }
 
         private static Style BuildTextBoxStyle()
         {
-            string x = @"
+            string xaml = @"
                 <Style xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation'
                        xmlns:x='http://schemas.microsoft.com/winfx/2006/xaml' TargetType='TextBox'>
                     <Setter Property='Background' Value='#0B0D11'/>
@@ -1616,7 +1616,7 @@ namespace IxleLin
                         </Setter.Value>
                     </Setter>
                 </Style>";
-            return (Style)XamlReader.Parse(x);
+            return (Style)XamlReader.Parse(xaml);
         }
 
         internal static Point Polar(double cx, double cy, double r, double deg)

@@ -36,9 +36,9 @@ namespace IxleLin {
             Background = Brushes.Transparent; ResizeMode = ResizeMode.NoResize;
             FontFamily = new FontFamily("Segoe UI");
 
-            string aH = string.Format("#{0:X2}{1:X2}{2:X2}", theme.AccentColor.R, theme.AccentColor.G, theme.AccentColor.B);
+            string accentHex = string.Format("#{0:X2}{1:X2}{2:X2}", theme.AccentColor.R, theme.AccentColor.G, theme.AccentColor.B);
             _flatBtn    = BuildBtn("#1D212B", "#2A303E", "#F1F5F9", "#303644");
-            _primaryBtn = BuildBtn(aH, aH, "#FFFFFF", aH);
+            _primaryBtn = BuildBtn(accentHex, accentHex, "#FFFFFF", accentHex);
 
             var root = new Border {
                 Margin = new Thickness(14), CornerRadius = new CornerRadius(14),
@@ -48,7 +48,7 @@ namespace IxleLin {
                 Effect = new DropShadowEffect { Color = Colors.Black, BlurRadius = 26, ShadowDepth = 8, Opacity = 0.65 },
             };
 
-            var grid = new DockPanel { Margin = new Thickness(24, 18, 24, 20) };
+            var layout = new DockPanel { Margin = new Thickness(24, 18, 24, 20) };
 
             var top = new DockPanel { Margin = new Thickness(0, 0, 0, 14), Background = Brushes.Transparent };
             top.MouseLeftButtonDown += (s, e) => {
@@ -75,7 +75,7 @@ namespace IxleLin {
             });
             top.Children.Add(titlePanel);
             DockPanel.SetDock(top, Dock.Top);
-            grid.Children.Add(top);
+            layout.Children.Add(top);
 
             var bottom = new DockPanel { Margin = new Thickness(0, 16, 0, 0) };
             DockPanel.SetDock(bottom, Dock.Bottom);
@@ -114,7 +114,7 @@ namespace IxleLin {
             rightButtons.Children.Add(_btnPrev);
             rightButtons.Children.Add(_btnNext);
             bottom.Children.Add(rightButtons);
-            grid.Children.Add(bottom);
+            layout.Children.Add(bottom);
 
             var content = new StackPanel();
 
@@ -148,8 +148,8 @@ namespace IxleLin {
             content.Children.Add(_slideDesc);
             content.Children.Add(_dotsPanel);
 
-            grid.Children.Add(content);
-            root.Child = grid;
+            layout.Children.Add(content);
+            root.Child = layout;
             Content = root;
             RenderSlide();
         }
