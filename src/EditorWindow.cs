@@ -844,10 +844,9 @@ namespace IxleLin
             var menu = ThemeManager.CreateDarkContextMenu();
             foreach (var theme in ThemeManager.All)
             {
-                var themeObj = theme;
-                bool isCur = themeObj.Id.Equals(_theme.Id, StringComparison.OrdinalIgnoreCase);
-                var mi = new MenuItem { Header = themeObj.Name, IsCheckable = true, IsChecked = isCur };
-                mi.Click += (s, e) => { _config.Theme = themeObj.Id; _config.CustomAccentHex = ""; RenderAll(); };
+                bool isCur = theme.Id.Equals(_theme.Id, StringComparison.OrdinalIgnoreCase);
+                var mi = new MenuItem { Header = theme.Name, IsCheckable = true, IsChecked = isCur };
+                mi.Click += (s, e) => { _config.Theme = theme.Id; _config.CustomAccentHex = ""; RenderAll(); };
                 menu.Items.Add(mi);
             }
             menu.Items.Add(ThemeManager.CreateDarkSeparator());
@@ -918,9 +917,8 @@ namespace IxleLin
 
             foreach (var def in SystemActions.Catalog)
             {
-                var defObj = def;
-                var mi = new MenuItem { Header = defObj.Glyph + "  " + defObj.Label };
-                mi.Click += (s, e) => { var list = CurrentList(); list.Add(new WheelItem { Label = defObj.Label, Subtitle = defObj.Subtitle, Target = defObj.Target }); _editingOrb = false; _selectedIndex = list.Count - 1; RenderAll(); };
+                var mi = new MenuItem { Header = def.Glyph + "  " + def.Label };
+                mi.Click += (s, e) => { var list = CurrentList(); list.Add(new WheelItem { Label = def.Label, Subtitle = def.Subtitle, Target = def.Target }); _editingOrb = false; _selectedIndex = list.Count - 1; RenderAll(); };
                 menu.Items.Add(mi);
             }
             menu.PlacementTarget = _btnAddAction;
@@ -1441,9 +1439,8 @@ namespace IxleLin
             {
                 if (item.IsFolder && item != _activeFolder)
                 {
-                    var dest = item;
-                    var mi = new MenuItem { Header = "Move to  " + (dest.Label ?? "Folder") };
-                    mi.Click += (s, e) => { CurrentList().Remove(sel); if (dest.Children == null) dest.Children = new List<WheelItem>(); dest.Children.Add(sel); _selectedIndex = Math.Max(0, Math.Min(_selectedIndex, CurrentList().Count - 1)); RenderAll(); };
+                    var mi = new MenuItem { Header = "Move to  " + (item.Label ?? "Folder") };
+                    mi.Click += (s, e) => { CurrentList().Remove(sel); if (item.Children == null) item.Children = new List<WheelItem>(); item.Children.Add(sel); _selectedIndex = Math.Max(0, Math.Min(_selectedIndex, CurrentList().Count - 1)); RenderAll(); };
                     menu.Items.Add(mi);
                 }
             }

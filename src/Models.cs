@@ -131,7 +131,7 @@ namespace IxleLin
                     ShowClockOnOrb = ShowClockOnOrb,
                     EnableHotkey = EnableHotkey,
                     HotkeyModifiers = HotkeyKey > 0 ? HotkeyModifiers : 0x1u,
-                    HotkeyKey = HotkeyKey > 0 ? HotkeyKey : (uint)0x20,
+                    HotkeyKey = HotkeyKey > 0 ? HotkeyKey : 0x20,
                     HotkeyDisplay = !string.IsNullOrWhiteSpace(HotkeyDisplay) ? HotkeyDisplay : "Alt + Space",
                     EnableSounds = EnableSounds,
                     Items = Items ?? new List<WheelItem>()
@@ -165,7 +165,7 @@ namespace IxleLin
             ShowClockOnOrb = p.ShowClockOnOrb;
             EnableHotkey = p.EnableHotkey;
             HotkeyModifiers = p.HotkeyKey > 0 ? p.HotkeyModifiers : 0x1u;
-            HotkeyKey = p.HotkeyKey > 0 ? p.HotkeyKey : (uint)0x20;
+            HotkeyKey = p.HotkeyKey > 0 ? p.HotkeyKey : 0x20;
             HotkeyDisplay = !string.IsNullOrWhiteSpace(p.HotkeyDisplay) ? p.HotkeyDisplay : "Alt + Space";
             EnableSounds = p.EnableSounds;
         }
@@ -196,7 +196,7 @@ namespace IxleLin
             active.ShowClockOnOrb = ShowClockOnOrb;
             active.EnableHotkey = EnableHotkey;
             active.HotkeyModifiers = HotkeyKey > 0 ? HotkeyModifiers : 0x1u;
-            active.HotkeyKey = HotkeyKey > 0 ? HotkeyKey : (uint)0x20;
+            active.HotkeyKey = HotkeyKey > 0 ? HotkeyKey : 0x20;
             active.HotkeyDisplay = !string.IsNullOrWhiteSpace(HotkeyDisplay) ? HotkeyDisplay : "Alt + Space";
             active.EnableSounds = EnableSounds;
         }

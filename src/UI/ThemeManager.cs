@@ -189,9 +189,8 @@ namespace IxleLin
                     Color c = (Color)ColorConverter.ConvertFromString(customAccentHex);
                     theme.AccentColor = c;
                     theme.HubBorderColor = c;
-                    byte alpha = theme.IsLiquidGlass ? (byte)138 : (byte)232;
                     theme.WedgeHoverFill = theme.IsLiquidGlass
-                        ? Color.FromArgb(alpha, c.R, c.G, c.B)
+                        ? Color.FromArgb(138, c.R, c.G, c.B)
                         : Color.FromArgb(232, (byte)Math.Max(0, c.R * 0.85), (byte)Math.Max(0, c.G * 0.85), (byte)Math.Max(0, c.B * 0.85));
                     theme.WedgeHoverStroke = Color.FromRgb(
                         (byte)Math.Min(255, c.R + 55),
@@ -293,9 +292,8 @@ namespace IxleLin
                 Color fill = hover ? theme.WedgeHoverFill : theme.WedgeFill;
                 Color edge = Color.FromArgb((byte)Math.Min(230, fill.A + 58), 255, 255, 255);
                 Color inner = Color.FromArgb((byte)Math.Max(34, fill.A - 18), fill.R, fill.G, fill.B);
-                LinearGradientBrush glass = new LinearGradientBrush(edge, inner,
+                return new LinearGradientBrush(edge, inner,
                     new Point(0.15, 0.0), new Point(0.85, 1.0));
-                return glass;
             }
             return new SolidColorBrush(hover ? theme.WedgeHoverFill : theme.WedgeFill);
         }
