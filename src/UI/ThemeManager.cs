@@ -272,11 +272,11 @@ namespace IxleLin
                         long totalRed = sumRed[bestBucket];
                         long totalGreen = sumGreen[bestBucket];
                         long totalBlue = sumBlue[bestBucket];
-                        long totalWeight = Math.Max(1, Math.Max(totalRed, Math.Max(totalGreen, totalBlue)));
-                        byte r = (byte)Math.Min(235, totalRed * 225 / totalWeight);
-                        byte green = (byte)Math.Min(235, totalGreen * 225 / totalWeight);
-                        byte b = (byte)Math.Min(235, totalBlue * 225 / totalWeight);
-                        return string.Format("#{0:X2}{1:X2}{2:X2}", r, green, b);
+                        long largestTotal = Math.Max(1, Math.Max(totalRed, Math.Max(totalGreen, totalBlue)));
+                        byte red = (byte)Math.Min(235, totalRed * 225 / largestTotal);
+                        byte green = (byte)Math.Min(235, totalGreen * 225 / largestTotal);
+                        byte blue = (byte)Math.Min(235, totalBlue * 225 / largestTotal);
+                        return string.Format("#{0:X2}{1:X2}{2:X2}", red, green, blue);
                     }
                 }
             }
