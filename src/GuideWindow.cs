@@ -22,7 +22,7 @@ namespace IxleLin {
         private readonly StackPanel  _dotsPanel;
         private readonly Button      _btnPrev;
         private readonly Button      _btnNext;
-        private readonly Style       _flatBtn, _primaryBtn;
+        private readonly Style       _flatBtnStyle, _primaryBtnStyle;
 
         public GuideWindow(WheelTheme theme, bool isFirstRun, Action onOpenStudio) {
             _theme        = theme;
@@ -37,8 +37,8 @@ namespace IxleLin {
             FontFamily = new FontFamily("Segoe UI");
 
             string accentHex = string.Format("#{0:X2}{1:X2}{2:X2}", theme.AccentColor.R, theme.AccentColor.G, theme.AccentColor.B);
-            _flatBtn    = BuildBtn("#1D212B", "#2A303E", "#F1F5F9", "#303644");
-            _primaryBtn = BuildBtn(accentHex, accentHex, "#FFFFFF", accentHex);
+            _flatBtnStyle    = BuildButtonStyle("#1D212B", "#2A303E", "#F1F5F9", "#303644");
+            _primaryBtnStyle = BuildButtonStyle(accentHex, accentHex, "#FFFFFF", accentHex);
 
             var root = new Border {
                 Margin = new Thickness(14), CornerRadius = new CornerRadius(14),
@@ -56,7 +56,7 @@ namespace IxleLin {
             };
 
             var closeX = new Button {
-                Content = "✕", Style = _flatBtn, Width = 28, Height = 28, FontSize = 11.0
+                Content = "✕", Style = _flatBtnStyle, Width = 28, Height = 28, FontSize = 11.0
             };
             closeX.Click += (s, e) => Close();
             DockPanel.SetDock(closeX, Dock.Right);
@@ -86,7 +86,7 @@ namespace IxleLin {
             bool isIconsVisible = DesktopHelper.AreDesktopIconsVisible();
             var btnHideIcons = new Button {
                 Content = isIconsVisible ? "Hide Desktop Icons" : "Show Desktop Icons",
-                Style = _flatBtn, Padding = new Thickness(11, 7, 11, 7), FontSize = 11.5,
+                Style = _flatBtnStyle, Padding = new Thickness(11, 7, 11, 7), FontSize = 11.5,
                 Margin = new Thickness(0, 0, 6, 0)
             };
             btnHideIcons.Click += (s, e) => {
@@ -97,7 +97,7 @@ namespace IxleLin {
 
             if (_onOpenStudio != null) {
                 var btnOpenStudio = new Button {
-                    Content = "Open Studio", Style = _flatBtn, Padding = new Thickness(11, 7, 11, 7), FontSize = 11.5
+                    Content = "Open Studio", Style = _flatBtnStyle, Padding = new Thickness(11, 7, 11, 7), FontSize = 11.5
                 };
                 btnOpenStudio.Click += (s, e) => { Close(); _onOpenStudio(); };
                 leftButtons.Children.Add(btnOpenStudio);
@@ -105,10 +105,10 @@ namespace IxleLin {
             bottom.Children.Add(leftButtons);
 
             var rightButtons = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };
-            _btnPrev = new Button { Content = "← Back", Style = _flatBtn, Padding = new Thickness(12, 7, 12, 7), FontSize = 11.5, Margin = new Thickness(0, 0, 8, 0) };
+            _btnPrev = new Button { Content = "← Back", Style = _flatBtnStyle, Padding = new Thickness(12, 7, 12, 7), FontSize = 11.5, Margin = new Thickness(0, 0, 8, 0) };
             _btnPrev.Click += (s, e) => { if (_slideIndex > 0) { _slideIndex--; RenderSlide(); } };
 
-            _btnNext = new Button { Content = "Next →", Style = _primaryBtn, Padding = new Thickness(16, 7, 16, 7), FontSize = 11.5, FontWeight = FontWeights.SemiBold };
+            _btnNext = new Button { Content = "Next →", Style = _primaryBtnStyle, Padding = new Thickness(16, 7, 16, 7), FontSize = 11.5, FontWeight = FontWeights.SemiBold };
             _btnNext.Click += (s, e) => { if (_slideIndex < TotalSlides - 1) { _slideIndex++; RenderSlide(); } else { Close(); } };
 
             rightButtons.Children.Add(_btnPrev);
@@ -424,7 +424,7 @@ namespace IxleLin {
             return new PathGeometry { Figures = { fig } };
         }
 
-        private static Style BuildBtn(string bg, string hoverBg, string fg, string border) {
+        private static Style BuildButtonStyle(string bg, string hoverBg, string fg, string border) {
             string xaml = $@"
                 <Style xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation'
                        xmlns:x='http://schemas.microsoft.com/winfx/2006/xaml' TargetType='Button'>
@@ -464,8 +464,8 @@ namespace IxleLin {
             bool confirmed = false;
             dontShowAgain = false;
 
-            var flatBtn = BuildBtn("#1D212B", "#2A303E", "#F1F5F9", "#303644");
-            var primaryBtn = BuildBtn("#DC2626", "#EF4444", "#FFFFFF", "#DC2626");
+            var flatBtnStyle = BuildButtonStyle("#1D212B", "#2A303E", "#F1F5F9", "#303644");
+            var primaryBtnStyle = BuildButtonStyle("#DC2626", "#EF4444", "#FFFFFF", "#DC2626");
 
             var dlg = new Window {
                 Title = "Remove Folder Slice",
@@ -512,12 +512,12 @@ namespace IxleLin {
                 HorizontalAlignment = HorizontalAlignment.Right
             };
             var btnCancel = new Button {
-                Content = "Cancel", Style = flatBtn,
+                Content = "Cancel", Style = flatBtnStyle,
                 Padding = new Thickness(14, 7, 14, 7), FontSize = 12,
                 Margin = new Thickness(0, 0, 8, 0)
             };
             var btnRemove = new Button {
-                Content = "Remove Folder", Style = primaryBtn,
+                Content = "Remove Folder", Style = primaryBtnStyle,
                 Padding = new Thickness(14, 7, 14, 7), FontSize = 12,
                 FontWeight = FontWeights.SemiBold
             };
